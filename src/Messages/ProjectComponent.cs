@@ -1,0 +1,18 @@
+/*
+ * Identifies one project component by its unique id and the URN of the plugin asked to build it.
+ */
+using UniformResourceName;
+
+namespace ProjectBuilding.Application.Messages;
+
+public class ProjectComponent
+{
+    public Guid UniqueId { get; }
+    public Urn PluginUrn { get; }
+
+    public ProjectComponent(Guid uniqueId, Urn pluginUrn)
+    {
+        UniqueId = uniqueId;
+        PluginUrn = pluginUrn;
+    }
+}
