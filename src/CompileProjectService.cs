@@ -77,7 +77,7 @@ namespace ProjectBuilding.Application
 
                 // Up to one writer per processor runs at once, so files complete in no fixed
                 // order.
-                await source.PipeAsync(workers, writerAsync, token: token).ReadAllAsync(async (result) =>
+                await source.PipeAsync(workers, writerAsync, cancellationToken: token).ReadAllAsync(async (result) =>
                 {
                     // The first failed write is kept as the overall result, but later results are
                     // still read and each failure is reported to the footer.

@@ -1,6 +1,6 @@
 /*
  * Builds the per-user data path: the user's ApplicationData folder, created if missing, then
- * company, product and entry assembly version folders.
+ * company, product and entry assembly version folders, with the bin catalog beneath it.
  */
 using FunctionalProgramming;
 
@@ -21,4 +21,9 @@ internal sealed class PathExtensions
     public static string UserAppDataPath => Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData,
             Environment.SpecialFolderOption.Create), CompanyName, ProductName, ProductVersion);
+
+    /// <summary>
+    /// The folder under the per-user data path where sources are written for compiling.
+    /// </summary>
+    public static string BinCatalog => Path.Combine(UserAppDataPath, "Bin");
 }
