@@ -1,6 +1,6 @@
 /*
  * Builds the per-user data path: the user's ApplicationData folder, created if missing, then
- * company, product and entry assembly version folders, with the bin catalog beneath it.
+ * company, product and entry assembly version folders.
  */
 using FunctionalProgramming;
 
