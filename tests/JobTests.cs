@@ -41,8 +41,8 @@ public class JobTests : IDisposable
         _kernel.Bind<IReturnAddress>().To<ReturnAddress>();
         _kernel.Bind<ISourceGeneratorLibrary>().To<SourceGeneratorLibrary>().InSingletonScope();
         _kernel.Bind<ICancellationAgent>().To<CancellationAgent>();
-        _kernel.Bind<IAgent<Exception>>().ToConstant(new Recorder<Exception>());
-        _kernel.Bind<IAgent<LogMessage>>().ToConstant(new Recorder<LogMessage>());
+        _kernel.Bind<IAgent<Exception>>().ToConstant(new Ignoring<Exception>());
+        _kernel.Bind<IAgent<LogMessage>>().ToConstant(new Ignoring<LogMessage>());
     }
 
     public void Dispose()
@@ -61,15 +61,18 @@ public class JobTests : IDisposable
     private void Plugins(params BuildedProjectComponent[] built) => _bus.Subscribe<PluginsBridge.Messages.Commands
         .BuildProjectComponentCommand>(new StandInPlugin(built).Handle);
 
+    private Task SendGenerateCode(Func<DomainEvent, Task> handler, params BuildableProjectComponent[] components) =>
+        _kernel.Get<IAgent<object>>(new InjectAgentAttribute(InjectingAgentType.GenerateCodeService).Matches)
+            .Send(new GenerateCode([.. components], new DomainEventHandler(handler), Guid.Empty, "T-1", "2.0", "r7", "out", "pkg"));
+
     private async Task<CodeGenerationCompleted> Generate(params BuildableProjectComponent[] components)
     {
         var done = new TaskCompletionSource<CodeGenerationCompleted>();
-        var agent = _kernel.Get<IAgent<object>>(new InjectAgentAttribute(InjectingAgentType.GenerateCodeService).Matches);
-        await agent.Send(new GenerateCode([.. components], new DomainEventHandler(e =>
+        await SendGenerateCode(e =>
         {
             done.TrySetResult((CodeGenerationCompleted)e);
             return Task.CompletedTask;
-        }), Guid.Empty, "T-1", "2.0", "r7", "out", "pkg"));
+        }, components);
         return await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
     }
 
@@ -145,16 +148,14 @@ public class JobTests : IDisposable
     {
         _kernel.Get<ISourceGeneratorLibrary>().SetCurrentDeviceTarget(Target());
         var events = new ConcurrentQueue<DomainEvent>();
-        var agent = _kernel.Get<IAgent<object>>(new InjectAgentAttribute(InjectingAgentType.GenerateCodeService).Matches);
         var unknown = new BuildedPouComponent { UniqueId = Guid.NewGuid() };
         var task = new BuildedTaskComponent { UniqueId = Guid.NewGuid(), Name = "T", LinkedPrograms = [new ProgramLink { ProgramName = "Gone" }] };
         Plugins(task);
-        await agent.Send(new GenerateCode([Component(unknown, "A"), Component(new BuildedPouComponent { UniqueId = Guid.NewGuid() }, "B")],
-            new DomainEventHandler(e =>
-            {
-                events.Enqueue(e);
-                return Task.CompletedTask;
-            }), Guid.Empty, "T", "1", "r", "o", "p"));
+        await SendGenerateCode(e =>
+        {
+            events.Enqueue(e);
+            return Task.CompletedTask;
+        }, Component(unknown, "A"), Component(new BuildedPouComponent { UniqueId = Guid.NewGuid() }, "B"));
         // The agent handles in arrival order, so this request ends after the one above.
         var empty = await Generate();
 
@@ -248,14 +249,8 @@ public class JobTests : IDisposable
         Assert.True((await Revision(program, unknown)).IsFailure);
     }
 
-    private sealed class Recorder<T> : IAgent<T>
+    private sealed class Ignoring<T> : IAgent<T>
     {
-        public ConcurrentQueue<T> Items { get; } = new();
-
-        public Task Send(T message)
-        {
-            Items.Enqueue(message);
-            return Task.CompletedTask;
-        }
+        public Task Send(T message) => Task.CompletedTask;
     }
 }
