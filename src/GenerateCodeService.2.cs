@@ -364,8 +364,9 @@ internal class GenerateCodeService : BaseAgent
 	}
 
 	/// <summary>
-	/// Instance names are unique only within the shared name list. A newly built node's name is
-	/// added to that list so that later siblings and parents get different names.
+	/// Instance names are unique only within the shared name list. A node's name is added to that
+	/// list before its children are built, so that its named children, later siblings and parents
+	/// get different names.
 	/// </summary>
 	private ProjectNodeStandart FromComponentWithChildren(
 		string componentName,
@@ -379,7 +380,7 @@ internal class GenerateCodeService : BaseAgent
 	{
 		Option<string> instanceNameResult = _generateInstanceNameService.GenerateInstanceNameBy(componentName, existNames);
 		// Having no possible name is a hard error, not a skipped node.
-		instanceNameResult = instanceNameResult.ThrowIfNone<InvalidOperationException>();
+		instanceNameResult = instanceNameResult.ThrowIfNone<InvalidOperationException>().Tap(existNames.Add);
 
 		return instanceNameResult
 			.Bind(instanceName => Prelude.Some((CreateProperties(properties, tasks),
@@ -400,7 +401,7 @@ internal class GenerateCodeService : BaseAgent
 						Nodes = [.. tuple.Item2],
 						VisuId = connectorId,
 					}))
-			.Tap(node => existNames.Add(node.InstanceName)).Unwrap();
+			.Unwrap();
 	}
 
 	private static ProjectNodePassiveComponent FromNestedComponent(

@@ -414,8 +414,8 @@ namespace ProjectBuilding.Application
         /// Reserves an instance name from componentName against existNames, builds the properties,
         /// then builds the nested children in order: named ones as standard nodes and the rest as
         /// passive components, followed by additionalChildren. Any failure (no name, a bad property
-        /// or a failing child) fails the node. The name is appended to existNames only after the
-        /// node succeeds, so later nodes avoid it.
+        /// or a failing child) fails the node. The name is appended to existNames before the
+        /// children are built, so the named children and later nodes avoid it.
         /// </summary>
         private Result<ProjectNodeStandart> FromComponentWithChildren(string componentName, string componentId,
             ImmutableArray<BaseChannelProperty> channelProperties, ImmutableArray<BuildedNestedComponent> children,
@@ -424,6 +424,7 @@ namespace ProjectBuilding.Application
             string? connectorId) =>
             _generateInstanceNameService.GenerateInstanceNameBy(componentName, existNames)
                 .ToResult(() => new InvalidOperationException())
+                .Tap(existNames.Add)
                 .Bind(instanceName => CreateProperties(channelProperties, tasks)
                     .SelectMany(properties =>
                             children.Select(child => child is NamedBuildedNestedComponent component
@@ -441,8 +442,7 @@ namespace ProjectBuilding.Application
                             Nodes = [.. nestedNodes],
                             VisuId = connectorId
                         })
-                )
-                .Tap(node => existNames.Add(node.InstanceName));
+                );
 
         /// <summary>
         /// Unnamed nested components carry only an id and properties, with no instance name and no

@@ -23,7 +23,7 @@ namespace ProjectBuilding.Application
                     {
                         // Only names of the form name_digits count; an empty suffix parses to 0,
                         // which never blocks a candidate.
-                        MatchCollection matches = Regex.Matches(n, $"^{name}_(\\d*)$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                        MatchCollection matches = Regex.Matches(n, $"^{Regex.Escape(name)}_(\\d*)$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
                         return matches;
                     })

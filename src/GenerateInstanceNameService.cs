@@ -15,7 +15,7 @@ public class GenerateInstanceNameService
         if (!names.Contains(name, StringComparer.OrdinalIgnoreCase)) return name; // имя не занято, можно не перегенерировать
 
         return Prelude.Some(names)
-            .Map(names => names.SelectMany(n => System.Text.RegularExpressions.Regex.Matches(n, "^" + name + "_(\\d*)$",
+            .Map(names => names.SelectMany(n => System.Text.RegularExpressions.Regex.Matches(n, "^" + System.Text.RegularExpressions.Regex.Escape(name) + "_(\\d*)$",
                     System.Text.RegularExpressions.RegexOptions.IgnoreCase |
                     System.Text.RegularExpressions.RegexOptions.Compiled))
                 .Select(item =>

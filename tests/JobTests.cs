@@ -112,7 +112,8 @@ public class JobTests : IDisposable
                     {
                         Name = "Sensor", TargetComponentId = "AI1",
                         Children = [new BuildedNestedComponent { TargetComponentId = "LED", Properties = [new ChannelProperty { ChannelId = "led", Value = "1" }] }]
-                    }
+                    },
+                    new NamedBuildedNestedComponent { Name = "Motor", TargetComponentId = "AI2" }
                 ]
             },
             child = new BuildedStandardComponent { UniqueId = Guid.NewGuid(), Name = "Motor" };
@@ -135,6 +136,7 @@ public class JobTests : IDisposable
               Standart Sensor id=AI1
                 PassiveComponent LED id=LED
                   channel led := 1 (default )
+              Standart Motor_2 id=AI2
               Standart Motor id=M2 visu=visu-M2
 
             """.ReplaceLineEndings("\n"), Text(completed, "Nodes\\Motor_1.txt"));

@@ -31,6 +31,7 @@ public class RulesTests
     [InlineData("Pump", new[] { "Valve" }, "Pump")]
     [InlineData("Pump", new[] { "Pump", "pump_1", "PUMP_3" }, "Pump_2")]
     [InlineData("Pump", new[] { "PUMP", "pump_" }, "Pump_1")]
+    [InlineData("Pump (A)", new[] { "Pump (A)", "pump (a)_1" }, "Pump (A)_2")]
     public void InstanceName_KeepsAFreeNameElseTakesTheLowestFreeSuffixIgnoringCase(string name, string[] taken,
         string expected)
     {
