@@ -101,14 +101,14 @@ internal class GenerateCodeService : BaseAgent
 			return Prelude.Some(_returnAddress.CreateSingleMessageChannel<BuildProjectComponentResult>(result =>
 				Prelude.Some(continueExecution)
 					.Where(continueEx => continueEx)
-					.Tap(_ => SendUserControlsBuildSourceResult(handler, components, result))))
+					.Tap(_ => HandleBuildResult(handler, components, result))))
 				.Tap(returnChannel => _messageBus.Send(new BuildProjectComponentCommand(
 						_returnAddress.CreateHeader(returnChannel),
 						projectComponent.UniqueId,
 						projectComponent.PluginUrn)));
 		}
 
-		Task SendUserControlsBuildSourceResult(DomainEventHandler handler, ImmutableArray<BuildableProjectComponent> components, BuildProjectComponentResult result)
+		Task HandleBuildResult(DomainEventHandler handler, ImmutableArray<BuildableProjectComponent> components, BuildProjectComponentResult result)
 		{
 			return TaskEx.AsTask(
 					Prelude.Some((handler, components, result)))
@@ -270,9 +270,9 @@ internal class GenerateCodeService : BaseAgent
 			FList<ProjectNodePOU>.Empty,
 			(result, tuple) => tuple.result
 				.AsOption<BuildedPouComponent>()
-				.Map(buildedProgramComponent => Translator.From(
+				.Map(buildedPouComponent => Translator.From(
 					tuple.source,
-					buildedProgramComponent))
+					buildedPouComponent))
 				.Map(result.AddFirst)
 				.Tap(_ => unprocessedComponents.Remove(tuple.source.UniqueId))
 				.GetOrElse(() => result));

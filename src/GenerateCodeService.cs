@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using AgentModel;
 using AgentModel.Contract;
@@ -228,9 +227,7 @@ namespace ProjectBuilding.Application
                             cancellation.Token
                         )))
                         .Match(
-                            files => msg.Handler.Send(Domain.Events.CodeGenerationCompleted.AsSuccess(
-                                ImmutableCollectionsMarshal.AsImmutableArray(files.ToArray())
-                            )),
+                            files => msg.Handler.Send(Domain.Events.CodeGenerationCompleted.AsSuccess([.. files])),
                             exception => Task.WhenAll(
                                 _messageBus.Send(new AddMessageToFooter(exception)),
                                 msg.Handler.Send(Domain.Events.CodeGenerationCompleted.AsFailure())
@@ -272,7 +269,7 @@ namespace ProjectBuilding.Application
             Dictionary<Guid, (BuildableProjectComponent, BuildedProjectComponent)> unprocessedComponents)
             => unprocessedComponents.Values.Aggregate(FList<ProjectNodeProgram>.Empty, (result, tuple) =>
                 tuple.Item2.AsOption<BuildedProgramComponent>()
-                    .Map(buildedProgramComponent => (ProjectNodeProgram)Translator.From(tuple.Item1, buildedProgramComponent))
+                    .Map(buildedProgramComponent => Translator.From(tuple.Item1, buildedProgramComponent))
                     .Map(result.AddFirst)
                     .Tap(_ => unprocessedComponents.Remove(tuple.Item1.UniqueId))
                     .GetOrElse(() => result));
@@ -289,10 +286,10 @@ namespace ProjectBuilding.Application
                 result.Bind(list => tuple.Item2
                     .AsOption<BuildedTaskComponent>()
                     .Match(component => FindProgramsForTask(component.LinkedPrograms, programs)
-                            .Map(array => (ProjectNodeTask)Translator.From(tuple.Item1, component, array))
+                            .Map(array => Translator.From(tuple.Item1, component, array))
                             .Map(list.AddFirst)
                             .Tap(_ => unprocessedComponents.Remove(tuple.Item1.UniqueId)),
-                        () => (Result<FList<ProjectNodeTask>>)list))
+                        () => list))
             );
 
         /// <summary>
@@ -336,7 +333,7 @@ namespace ProjectBuilding.Application
             Dictionary<Guid, (BuildableProjectComponent, BuildedProjectComponent)> unprocessedComponents
         ) => unprocessedComponents.Values.Aggregate(FList<ProjectNodePOU>.Empty, (result, tuple) =>
             tuple.Item2.AsOption<BuildedPouComponent>()
-                .Map(buildedProgramComponent => (ProjectNodePOU)Translator.From(tuple.Item1, buildedProgramComponent))
+                .Map(buildedPouComponent => Translator.From(tuple.Item1, buildedPouComponent))
                 .Map(result.AddFirst)
                 .Tap(_ => unprocessedComponents.Remove(tuple.Item1.UniqueId))
                 .GetOrElse(() => result));
@@ -438,7 +435,7 @@ namespace ProjectBuilding.Application
                         {
                             Id = componentId,
                             InstanceName = instanceName,
-                            Properties = properties.AsSpan().ToArray(),
+                            Properties = [.. properties],
                             Nodes = [.. nestedNodes],
                             VisuId = connectorId
                         })
