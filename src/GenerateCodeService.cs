@@ -244,7 +244,7 @@ namespace ProjectBuilding.Application
         /// components make ToDictionary throw ArgumentException. The returned dictionary is then
         /// mutated by the node builders below.
         /// </summary>
-        private static Result<Dictionary<Guid, (BuildableProjectComponent, BuildedProjectComponent)>> AggregateResults(
+        private static Result<Dictionary<Guid, (BuildableProjectComponent source, BuildedProjectComponent result)>> AggregateResults(
             FList<BuildedProjectComponent> resultCollection,
             ImmutableArray<BuildableProjectComponent> sourceCollection)
         {
@@ -266,12 +266,12 @@ namespace ProjectBuilding.Application
         /// dictionary passed in; entries of other kinds stay for later builders.
         /// </summary>
         private static FList<ProjectNodeProgram> CreateProgramNodes(
-            Dictionary<Guid, (BuildableProjectComponent, BuildedProjectComponent)> unprocessedComponents)
+            Dictionary<Guid, (BuildableProjectComponent source, BuildedProjectComponent result)> unprocessedComponents)
             => unprocessedComponents.Values.Aggregate(FList<ProjectNodeProgram>.Empty, (result, tuple) =>
-                tuple.Item2.AsOption<BuildedProgramComponent>()
-                    .Map(buildedProgramComponent => Translator.From(tuple.Item1, buildedProgramComponent))
+                tuple.result.AsOption<BuildedProgramComponent>()
+                    .Map(buildedProgramComponent => Translator.From(tuple.source, buildedProgramComponent))
                     .Map(result.AddFirst)
-                    .Tap(_ => unprocessedComponents.Remove(tuple.Item1.UniqueId))
+                    .Tap(_ => unprocessedComponents.Remove(tuple.source.UniqueId))
                     .GetOrElse(() => result));
 
         /// <summary>
@@ -280,15 +280,15 @@ namespace ProjectBuilding.Application
         /// unresolved link the later tasks are skipped and that failure is returned.
         /// </summary>
         private static Result<FList<ProjectNodeTask>> CreateTaskNodes(
-            Dictionary<Guid, (BuildableProjectComponent, BuildedProjectComponent)> unprocessedComponents,
+            Dictionary<Guid, (BuildableProjectComponent source, BuildedProjectComponent result)> unprocessedComponents,
             FList<ProjectNodeProgram> programs) => unprocessedComponents.Values
             .Aggregate(Ok(FList<ProjectNodeTask>.Empty), (result, tuple) =>
-                result.Bind(list => tuple.Item2
+                result.Bind(list => tuple.result
                     .AsOption<BuildedTaskComponent>()
                     .Match(component => FindProgramsForTask(component.LinkedPrograms, programs)
-                            .Map(array => Translator.From(tuple.Item1, component, array))
+                            .Map(array => Translator.From(tuple.source, component, array))
                             .Map(list.AddFirst)
-                            .Tap(_ => unprocessedComponents.Remove(tuple.Item1.UniqueId)),
+                            .Tap(_ => unprocessedComponents.Remove(tuple.source.UniqueId)),
                         () => list))
             );
 
@@ -330,12 +330,12 @@ namespace ProjectBuilding.Application
         /// removed.
         /// </summary>
         private static FList<ProjectNodePOU> CreatePouNodes(
-            Dictionary<Guid, (BuildableProjectComponent, BuildedProjectComponent)> unprocessedComponents
+            Dictionary<Guid, (BuildableProjectComponent source, BuildedProjectComponent result)> unprocessedComponents
         ) => unprocessedComponents.Values.Aggregate(FList<ProjectNodePOU>.Empty, (result, tuple) =>
-            tuple.Item2.AsOption<BuildedPouComponent>()
-                .Map(buildedPouComponent => Translator.From(tuple.Item1, buildedPouComponent))
+            tuple.result.AsOption<BuildedPouComponent>()
+                .Map(buildedPouComponent => Translator.From(tuple.source, buildedPouComponent))
                 .Map(result.AddFirst)
-                .Tap(_ => unprocessedComponents.Remove(tuple.Item1.UniqueId))
+                .Tap(_ => unprocessedComponents.Remove(tuple.source.UniqueId))
                 .GetOrElse(() => result));
 
         /// <summary>
@@ -346,15 +346,15 @@ namespace ProjectBuilding.Application
         /// failed accumulator stays failed, because it is combined with every later root.
         /// </summary>
         private Result<FList<ProjectNodeStandart>> CreateStandartNodes(
-            Dictionary<Guid, (BuildableProjectComponent, BuildedProjectComponent)> unprocessedComponents,
+            Dictionary<Guid, (BuildableProjectComponent source, BuildedProjectComponent result)> unprocessedComponents,
             List<string> existNames, FList<ProjectNodeTask> tasks) =>
             unprocessedComponents.Values.Aggregate(Ok(FList<ProjectNodeStandart>.Empty), (list, tuple) =>
-                tuple.Item2.AsOption<BuildedStandardComponent>().ToResult(() => new InvalidOperationException())
+                tuple.result.AsOption<BuildedStandardComponent>().ToResult(() => new InvalidOperationException())
                     .Bind(component =>
                         Some()
-                            .Where(_ => !tuple.Item1.ParentComponentUId.HasValue)
+                            .Where(_ => !tuple.source.ParentComponentUId.HasValue)
                             .Tap(_ => unprocessedComponents.Remove(component.UniqueId))
-                            .Map(_ => CreateStandartNode(tuple.Item1, component, unprocessedComponents, existNames, tasks)
+                            .Map(_ => CreateStandartNode(tuple.source, component, unprocessedComponents, existNames, tasks)
                                 .SelectMany(
                                     standart => list,
                                     (standart, standarts) => standarts.AddFirst(standart)
@@ -370,15 +370,15 @@ namespace ProjectBuilding.Application
         /// </summary>
         private Result<ProjectNodeStandart> CreateStandartNode(BuildableProjectComponent source,
             BuildedStandardComponent result,
-            Dictionary<Guid, (BuildableProjectComponent, BuildedProjectComponent)> unprocessedComponents,
+            Dictionary<Guid, (BuildableProjectComponent source, BuildedProjectComponent result)> unprocessedComponents,
             List<string> existNames, FList<ProjectNodeTask> tasks) =>
             unprocessedComponents.Values.Aggregate(Ok(FList<ProjectNodeStandart>.Empty), (list, childComponent) =>
-                childComponent.Item2.AsOption<BuildedStandardComponent>().ToResult(() => new InvalidOperationException())
+                childComponent.result.AsOption<BuildedStandardComponent>().ToResult(() => new InvalidOperationException())
                     .Bind(component =>
                         Some()
-                            .Where(_ => childComponent.Item1.ParentComponentUId == source.UniqueId)
-                            .Tap(_ => unprocessedComponents.Remove(childComponent.Item1.UniqueId))
-                            .Map(_ => CreateStandartNode(childComponent.Item1, component, unprocessedComponents,
+                            .Where(_ => childComponent.source.ParentComponentUId == source.UniqueId)
+                            .Tap(_ => unprocessedComponents.Remove(childComponent.source.UniqueId))
+                            .Map(_ => CreateStandartNode(childComponent.source, component, unprocessedComponents,
                                     existNames, tasks)
                                 .SelectMany(
                                     standart => list,
