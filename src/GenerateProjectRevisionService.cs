@@ -65,13 +65,12 @@ public class GenerateProjectRevisionService : IGenerateProjectRevisionService
                                         // component and then calls Signal, so each reply signals
                                         // the trigger once.
                                         return Prelude
-                                            .Some<PluginsBridge.Messages.CommandResults.BuildProjectComponentResult>(
-                                                result)
+                                            .Some(result)
                                             .Where(r => !r.IsFailure)
-                                            .Tap(new Action<PluginsBridge.Messages.CommandResults.BuildProjectComponentResult>(r =>
+                                            .Tap(r =>
                                             {
                                                 buildedComponents.Add(r.Component);
-                                            }))
+                                            })
                                             .Map(_ => trigger.Signal())
                                             .GetOrElse(trigger.SignalError);
                                     })))
