@@ -43,8 +43,7 @@ namespace ProjectBuilding.Application
         {
             // Compiler output goes to a "Build" folder beside the project file, while sources are
             // written to a per-process folder under the bin catalog.
-            Result<string> preparedPathResult = Prelude.Ok(Path.Combine(Path.GetDirectoryName(c.ProjectFileName)!, "Build"));
-            return preparedPathResult.Bind(outputDirectory =>
+            return Prelude.Ok(Path.Combine(Path.GetDirectoryName(c.ProjectFileName)!, "Build")).Bind(outputDirectory =>
                     Prelude.Ok(Path.Combine(PathExtensions.BinCatalog,
                             Environment.ProcessId.ToString(CultureInfo.InvariantCulture)))
                         .Bind(basePath => TaskEx.Using(_cancellationAgent.CreateCancellationSource(), cancellation =>

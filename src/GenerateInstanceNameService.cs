@@ -22,8 +22,7 @@ public class GenerateInstanceNameService
                 {
                     // A match such as name_ with no digits parses as 0, which never blocks an
                     // index.
-                    var val = int.TryParse(item.Groups[1].Value, out var value) ? value : 0;
-                    return val;
+                    return int.TryParse(item.Groups[1].Value, out var value) ? value : 0;
                 })
                 .OrderBy(item => item).ToArray())
             .Bind(indexes =>
