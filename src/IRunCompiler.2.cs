@@ -5,9 +5,9 @@ namespace ProjectBuilding.Application
     public interface IRunCompiler
     {
         /// <summary>
-        /// Builds the named project found under binPath; a compile failure comes back as a failed
-        /// Result.
+        /// Compiles the sources under binPath into outputDirectory; a compile failure comes back as a
+        /// failed Result.
         /// </summary>
-        Task<Result<Unit>> Run(string binPath, string projectFileName);
+        Task<Result<Unit>> Run(string binPath, string outputDirectory);
     }
 }

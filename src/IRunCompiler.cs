@@ -1,5 +1,6 @@
 /*
- * Runs the compiler for a project file under a bin path, reporting the outcome as Result<Unit>.
+ * Runs the compiler on the sources under a bin path into an output folder, reporting the outcome as
+ * Result<Unit>.
  */
 using FunctionalProgramming;
 
@@ -10,5 +11,5 @@ namespace ProjectBuilding.Application;
 /// </summary>
 public interface IRunCompiler
 {
-    Task<Result<Unit>> Run(string binPath, string projectFileName);
+    Task<Result<Unit>> Run(string binPath, string outputDirectory);
 }
