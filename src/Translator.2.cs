@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using SourceGenerator.PublicComponents;
 using ProjectBuilding.Application.Messages;
 using ProjectBuilding.Messages;
@@ -75,7 +74,7 @@ namespace ProjectBuilding.Application
                 Value = channelProperty.Value,
                 DefaultValue = channelProperty.DefaultValue,
                 ForcedAsInput = channelProperty.IsSwitchableAsInput,
-                SubProperties = channelProperty.IsBitMask ? ImmutableCollectionsMarshal.AsImmutableArray(Array.Empty<ProjectChannelProperty>()) : subProperties,
+                SubProperties = channelProperty.IsBitMask ? [] : subProperties,
                 SyncTask = syncTaskInstanceName
             };
         }
@@ -91,7 +90,7 @@ namespace ProjectBuilding.Application
                 Value = channelProperty.Value,
                 DefaultValue = channelProperty.DefaultValue,
                 ForcedAsInput = channelProperty.IsSwitchableAsInput,
-                SubProperties = channelProperty.IsBitMask ? ImmutableCollectionsMarshal.AsImmutableArray(Array.Empty<ProjectChannelProperty>()) : subProperties
+                SubProperties = channelProperty.IsBitMask ? [] : subProperties
             };
         }
 
